@@ -93,6 +93,14 @@ public class PoolingLogic : MonoBehaviour
 	public Queue<GameObject> bloodObjects;
 
 	/// <summary>
+	/// The sorting order of the projectile at index 0 of allProjectilesBySortingOrder.
+	/// </summary>
+	public int arrayFirstOrderInLayerNumber
+	{
+		get;
+	} = short.MinValue + 1;
+
+	/// <summary>
 	/// The last projectile's sorting layer order.
 	/// </summary>
 	[HideInInspector]

@@ -126,7 +126,7 @@ public class CharacterSetup : MonoBehaviour
             if (maskUpper != null)
             {
                 maskUpper.GetComponent<ObjectLogic>().SetupRandomization();
-                characterLogic.SwitchMask(maskUpper, false);
+                characterLogic.SwitchMask(maskUpper, true);
             }
         }
     }
