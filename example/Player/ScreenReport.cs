@@ -53,7 +53,8 @@ public static class ScreenReport
         ObjectLogic objectLogic = character.objectLogic;
         Vector3 position = character.movementRigidbody.transform.position;
         return character.name + ": position (" + position.x.ToString("F2") + ", " + position.y.ToString("F2") + "), plane " + objectLogic.currentPlaneIndex
-            + ", theme " + objectLogic.currentThemeIndex + ", health " + character.currentHealth + "/" + character.maxHealth
+            + ", theme " + objectLogic.currentThemeIndex + ", ground section " + character.currentBiomeIndex + "/" + character.currentSubBiomeIndex + "/" + character.currentGroundSectionIndex
+            + ", health " + character.currentHealth + "/" + character.maxHealth
             + ", holds " + (character.currentHeldItem != null ? character.currentHeldItem.name : "nothing");
     }
 }

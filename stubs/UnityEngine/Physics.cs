@@ -1,10 +1,11 @@
 // A plain stand-in for Unity's engine, written for this project: 2D physics that is not Unity's solver.
 // A body with no Rigidbody2D above it integrates gravity, forces and drag; a body under another body is
 // carried by the hierarchy and only turns by MoveRotation. Colliders are convex world polygons tested
-// by separating axes. Integrating bodies are pushed out of static colliders (onto a polygon's top
-// surface, out of boxes and circles along the least overlap) with Unity's default friction; bodies do
-// not push each other. It leaves out angular dynamics, continuous collision, joints other than the
-// hinge's placement, triggers' messages, effectors and queries the scripts do not call.
+// by separating axes. Integrating bodies are pushed out of static colliders (up onto a polygon's top
+// surface under the collider's corners, out of boxes and circles along the least overlap), keep the
+// velocity along the surface and lose some to Unity's default friction; bodies do not push each other.
+// It leaves out angular dynamics, continuous collision, joints other than the hinge's placement,
+// triggers' messages, effectors and the queries the scripts do not call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,7 @@ namespace UnityEngine
         [NonSerialized] internal Vector2 impulse;
         [NonSerialized] internal bool hasMoveRotation;
         [NonSerialized] internal float moveRotation;
+        [NonSerialized] internal long frictionStep;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
@@ -410,24 +412,37 @@ namespace UnityEngine
         static void PushOut(Collider2D dynamicCollider, Collider2D staticCollider, IEnumerable<Collider2D> bodyColliders, float deltaTime)
         {
             Rigidbody2D body = dynamicCollider.topBody;
-            if (body != AttachedBody(body.transform) || !Geometry2D.Overlap(dynamicCollider.worldPoints, staticCollider.worldPoints, out Vector2 axis, out float depth)) return;
+            if (!Geometry2D.Overlap(dynamicCollider.worldPoints, staticCollider.worldPoints, out Vector2 axis, out float depth)) return;
             Vector2 push;
+            Vector2 normal;
             if (staticCollider is PolygonCollider2D)
             {
-                float x = Mathf.Clamp(body.transform.position.x, staticCollider.min.x, staticCollider.max.x);
-                push = new Vector2(0f, Geometry2D.TopAt(staticCollider.worldPoints, x) - dynamicCollider.min.y);
-                if (push.y <= 0f) return;
+                push = Vector2.zero;
+                normal = Vector2.up;
+                foreach (Vector2 point in dynamicCollider.worldPoints)
+                {
+                    if (point.x < staticCollider.min.x || point.x > staticCollider.max.x) continue;
+                    float below = Geometry2D.TopAt(staticCollider.worldPoints, point.x, out Vector2 surfaceNormal) - point.y;
+                    if (below < push.y) continue;
+                    push = new Vector2(0f, below);
+                    normal = surfaceNormal;
+                }
             }
             else
             {
                 if (Vector2.Dot(axis, dynamicCollider.center - staticCollider.center) < 0f) axis = -axis;
                 push = axis * depth;
+                normal = axis;
             }
-            body.transform.position += (Vector3)push;
-            foreach (Collider2D collider in bodyColliders) collider.Move(push);
-            Vector2 normal = push.normalized;
+            if (push != Vector2.zero)
+            {
+                body.transform.position += (Vector3)push;
+                foreach (Collider2D collider in bodyColliders) collider.Move(push);
+            }
             float into = Vector2.Dot(body.velocity, normal);
             if (into < 0f) body.velocity -= normal * into;
+            if (body.frictionStep == stepCount) return;
+            body.frictionStep = stepCount;
             Vector2 tangent = new Vector2(normal.y, -normal.x);
             float along = Vector2.Dot(body.velocity, tangent);
             float slowing = Mathf.Min(Mathf.Abs(along), friction * -gravity.y * body.gravityScale * deltaTime);
@@ -517,16 +532,20 @@ namespace UnityEngine
             }
         }
 
-        /// The highest point of the shape above x.
-        internal static float TopAt(Vector2[] shape, float x)
+        /// The highest point of the shape above x, with the upward normal of the surface there.
+        internal static float TopAt(Vector2[] shape, float x, out Vector2 normal)
         {
             float top = float.MinValue;
+            normal = Vector2.up;
             for (int i = 0; i < shape.Length; i++)
             {
                 Vector2 a = shape[i];
                 Vector2 b = shape[(i + 1) % shape.Length];
                 if (x < Mathf.Min(a.x, b.x) || x > Mathf.Max(a.x, b.x)) continue;
-                top = Mathf.Max(top, a.x == b.x ? Mathf.Max(a.y, b.y) : a.y + (b.y - a.y) * (x - a.x) / (b.x - a.x));
+                float y = a.x == b.x ? Mathf.Max(a.y, b.y) : a.y + (b.y - a.y) * (x - a.x) / (b.x - a.x);
+                if (y <= top) continue;
+                top = y;
+                normal = a.x == b.x ? Vector2.up : new Vector2(-(b.y - a.y) / (b.x - a.x), 1f).normalized;
             }
             return top;
         }

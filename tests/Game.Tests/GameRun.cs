@@ -51,9 +51,36 @@ public sealed class GameRun : IDisposable
         EngineLoop.SetInput(input, 0f);
     }
 
+    /// <summary>
+    /// The keyboard's jump after the world generation: joins player 0.
+    /// </summary>
+    public CharacterLogic JoinKeyboardPlayer()
+    {
+        UntilGenerated();
+        Hold("Keyboard_ButtonJump", 1f, 1);
+        Frames(30);
+        return Player(0);
+    }
+
+    public CharacterLogic Player(int index)
+    {
+        return GameLogic.instance.players[index].GetComponent<CharacterLogic>();
+    }
+
     public void Dispose()
     {
         Console.SetOut(console);
         Assert.True(EngineLoop.exceptionCount == 0, "scripts threw exceptions:\n" + log);
+    }
+}
+
+static class Hierarchy
+{
+    /// <summary>
+    /// The object's transform and every transform above it.
+    /// </summary>
+    public static System.Collections.Generic.IEnumerable<Transform> GetComponentsInParent(this GameObject gameObject)
+    {
+        for (Transform current = gameObject.transform; current != null; current = current.parent) yield return current;
     }
 }

@@ -442,6 +442,7 @@ public class GameLogic : MonoBehaviour
         if (doRespawn) //Copy over the character data of before to not overwrite it yet
         {
             CharacterLogic oldCharacter = players[playerIndex].GetComponent<CharacterLogic>();
+            character.spawnThemeIndex = oldCharacter.spawnThemeIndex;
             character.spawnBiomeIndex = oldCharacter.spawnBiomeIndex;
             character.spawnSubBiomeIndex = oldCharacter.spawnSubBiomeIndex;
             character.spawnGroundSectionIndex = oldCharacter.spawnGroundSectionIndex;
