@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Object = UnityEngine.Object;
 using UnityEngine;
 using Xunit;
 
@@ -12,11 +13,13 @@ using Xunit;
 public sealed class GameRun : IDisposable
 {
     readonly TextWriter console = Console.Out;
+    readonly TextWriter errors = Console.Error;
     readonly StringWriter log = new StringWriter();
 
     public GameRun(string seed = "12345")
     {
         Console.SetOut(log);
+        Console.SetError(log);
         Scenes.StartGameProgram(0);
         if (seed != null) Scenes.TypeSeedAndStart(seed);
     }
@@ -67,9 +70,47 @@ public sealed class GameRun : IDisposable
         return GameLogic.instance.players[index].GetComponent<CharacterLogic>();
     }
 
+    /// <summary>
+    /// Puts an item from its prefab on the character's plane into its hand, as the game gives the starting item.
+    /// </summary>
+    public static GameObject GiveItem(CharacterLogic character, string prefabPath)
+    {
+        if (character.currentHeldItem != null) character.DropItem();
+        GameObject item = Object.Instantiate(Resources.Load<GameObject>(prefabPath), character.transform.position, Quaternion.identity);
+        item.GetComponent<ObjectLogic>().SetupRandomization();
+        item.GetComponent<ObjectLogic>().TryChangePlane(character.objectLogic.currentPlaneIndex, false);
+        character.PickupItem(item.transform);
+        return item;
+    }
+
+    /// <summary>
+    /// Places a Forest enemy as the world generation places one (its AI is not started).
+    /// </summary>
+    public static CharacterLogic PlaceEnemy(Vector3 position, int plane)
+    {
+        GameObject enemy = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Character/Forest/Goblin"), Vector3.zero, Quaternion.identity);
+        enemy.GetComponent<ObjectLogic>().SetupRandomization();
+        enemy.GetComponent<CharacterSetup>().SetupCharacter();
+        enemy.transform.position = position;
+        enemy.GetComponent<ObjectLogic>().TryChangePlane(plane, false);
+        return enemy.GetComponent<CharacterLogic>();
+    }
+
+    /// <summary>
+    /// Swings the held weapon with the mouse: from pointing up and away to pointing at the side of the target.
+    /// </summary>
+    public void Swing(float side)
+    {
+        EngineLoop.SetMousePosition(new Vector3(960f - side * 900f, 1000f, 0f));
+        Frames(3);
+        EngineLoop.SetMousePosition(new Vector3(960f + side * 900f, 250f, 0f));
+        Frames(3);
+    }
+
     public void Dispose()
     {
         Console.SetOut(console);
+        Console.SetError(errors);
         Assert.True(EngineLoop.exceptionCount == 0, "scripts threw exceptions:\n" + log);
     }
 }

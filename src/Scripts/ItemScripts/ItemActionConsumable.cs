@@ -46,7 +46,7 @@ public class ItemActionConsumable : ItemActionBase
                 objectLogic.SetRendering(false, true, false, true, true);
                 
                 //Play particles
-                objectLogic.PlayPauseParticleSystems(false, true);
+                objectLogic.PlayPauseParticleSystems(true, true);
                 
                 //Remove all interaction parts
                 objectLogic.SetCollision(false, true, true);
