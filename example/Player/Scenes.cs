@@ -1,6 +1,7 @@
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Builds the game's two scenes, as Unity's scene files would: Unity scenes are engine files and are
@@ -35,7 +36,8 @@ public static class Scenes
         EngineLoop.Reset();
         Random.InitState(randomSeed);
         Register();
-        EngineLoop.BuildScene(menuScene);
+        SceneManager.LoadScene(menuScene);
+        EngineLoop.RunFrame();
     }
 
     /// <summary>

@@ -42,6 +42,7 @@ public static class ScreenReport
         {
             if (enemy != null) output.WriteLine(Describe(enemy.GetComponent<CharacterLogic>()));
         }
+        output.WriteLine("Blood objects in the scene: " + PoolingLogic.instance.bloodObjects.Count);
         for (int c = 0; c < game.playerCameras.Length; c++)
         {
             if (game.playerCameras[c] != null) output.WriteLine(game.playerCameras[c].name + ": rect " + game.playerCameras[c].GetComponent<Camera>().rect);
