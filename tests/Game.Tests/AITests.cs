@@ -92,10 +92,7 @@ public class AITests
         using (GameRun run = new GameRun())
         {
             run.UntilGenerated();
-            EngineLoop.SetJoystickNames("Wireless Controller");
-            run.Hold("Controller01_DualShock4_ButtonFrontDown", 1f, 1);
-            run.Frames(60);
-            CharacterLogic player = run.Player(0);
+            CharacterLogic player = run.JoinPadPlayer(0);
             GameRun.GiveItem(player, "Prefabs/Item/WeaponRange/Pistol/Pistol_00_00");
             CharacterAI ai = StartedEnemies(run, player, 22)[0];
             CharacterLogic enemy = ai.characterLogic;

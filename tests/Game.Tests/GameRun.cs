@@ -65,6 +65,17 @@ public sealed class GameRun : IDisposable
         return Player(0);
     }
 
+    /// <summary>
+    /// A DualShock 4's FrontDown button on the first pad: joins the next player with that pad.
+    /// </summary>
+    public CharacterLogic JoinPadPlayer(int playerIndex)
+    {
+        EngineLoop.SetJoystickNames("Wireless Controller");
+        Hold("Controller01_DualShock4_ButtonFrontDown", 1f, 1);
+        Frames(60);
+        return Player(playerIndex);
+    }
+
     public CharacterLogic Player(int index)
     {
         return GameLogic.instance.players[index].GetComponent<CharacterLogic>();

@@ -155,10 +155,7 @@ public class PlayerTests
             run.Frames(3);
             Assert.InRange(arm.eulerAngles.z, 135f, 225f);
 
-            EngineLoop.SetJoystickNames("Wireless Controller");
-            run.Hold("Controller01_DualShock4_ButtonFrontDown", 1f, 1);
-            run.Frames(30);
-            Transform padArm = run.Player(1).transform.Find("Arm");
+            Transform padArm = run.JoinPadPlayer(1).transform.Find("Arm");
             EngineLoop.SetInput("Controller01_DualShock4_AxisStickRightVertical", 1f);
             run.Frames(3);
             Assert.Equal(90f, padArm.eulerAngles.z, 1);
@@ -171,10 +168,7 @@ public class PlayerTests
         using (GameRun run = new GameRun())
         {
             run.UntilGenerated();
-            EngineLoop.SetJoystickNames("Wireless Controller");
-            run.Hold("Controller01_DualShock4_ButtonFrontDown", 1f, 1);
-            run.Frames(60);
-            CharacterLogic player = run.Player(0);
+            CharacterLogic player = run.JoinPadPlayer(0);
             GameObject stick = player.currentHeldItem;
 
             run.Hold("Controller01_DualShock4_ButtonBackLeft", 1f, 1);
@@ -209,9 +203,8 @@ public class PlayerTests
             run.Frames(150);
             AssertNear(player.transform.position + new Vector3(0f, 4f, -6f), camera.transform.position, 0.2f);
 
-            EngineLoop.SetJoystickNames("Wireless Controller");
-            run.Hold("Controller01_DualShock4_ButtonFrontDown", 1f, 1);
-            run.Frames(90);
+            run.JoinPadPlayer(1);
+            run.Frames(30);
             AssertNear(player.transform.position + new Vector3(0f, 2.5f, -4.5f), camera.transform.position, 0.2f);
 
             run.Hold("T", 1f, 1);
