@@ -35,12 +35,6 @@ namespace UnityEngine
         public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            GameObject source = SourceObject(original);
-            return CloneResult(original, Cloner.Clone(source, source.transform.position, source.transform.rotation));
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return CloneResult(original, Cloner.Clone(SourceObject(original), position, rotation));
