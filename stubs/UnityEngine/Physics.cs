@@ -332,6 +332,7 @@ namespace UnityEngine
             foreach (Collider2D collider in moving.Concat(still))
             {
                 collider.order = order++;
+                collider.visitedBy = -1;
                 foreach ((int, int) cell in Cells(collider))
                 {
                     if (!grid.TryGetValue(cell, out List<Collider2D> inCell)) grid[cell] = inCell = new List<Collider2D>();

@@ -97,4 +97,31 @@ public class ItemTests
             Assert.True(glasses.enabled);
         }
     }
+
+    [Fact]
+    public void DroppedItemStillLiesOnTheGroundAfterThePlayerWalksAway()
+    {
+        using (GameRun run = new GameRun("987654321987"))
+        {
+            CharacterLogic player = run.JoinKeyboardPlayer();
+            for (int theme = 0; theme < 3; theme++)
+            {
+                run.Hold("T", 1f, 1);
+                run.Frames(15);
+            }
+            run.Hold("Keyboard_ButtonHold", 1f, 1);
+            run.Hold("Keyboard_AxisHorizontal", 1f, 600);
+            GameObject food = GameRun.GiveItem(player, apple);
+            run.Hold("Keyboard_ButtonHold", 1f, 1);
+            run.Frames(60);
+            Assert.Null(player.currentHeldItem);
+            float lying = food.transform.position.y;
+
+            run.Hold("Keyboard_AxisHorizontal", 1f, 600);
+            run.Frames(300);
+
+            Assert.True(player.transform.position.x > food.transform.position.x + 40f, "walked away " + (player.transform.position.x - food.transform.position.x));
+            Assert.InRange(food.transform.position.y, lying - 0.5f, lying + 0.5f);
+        }
+    }
 }
