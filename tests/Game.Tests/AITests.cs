@@ -137,6 +137,47 @@ public class AITests
     }
 
     [Fact]
+    public void EnemyTakesItsFightPositionBesideASectionWithoutWidth()
+    {
+        using (GameRun run = new GameRun())
+        {
+            CharacterLogic player = run.JoinKeyboardPlayer();
+            var theme = WorldGeneration.instance.groundSectionInformation[player.objectLogic.currentThemeIndex];
+            List<WorldGeneration.GroundSectionInfo> subBiome = theme.Skip(2).SelectMany(biome => biome).First(sections => sections.Last().endPoint.x == sections.Last().startPoint.x);
+            Vector2 beside = subBiome[subBiome.Count - 2].midPoint;
+            player.transform.position = new Vector3(beside.x, beside.y + 0.5f, player.transform.position.z);
+            run.Frames(30);
+            CharacterAI ai = StartedEnemies(run, player, 5)[0];
+
+            for (int i = 0; i < 300 && player.currentHealth == player.maxHealth; i++) run.Frames(1);
+
+            Assert.NotNull(ai.currentPositionInfo);
+            Assert.True(player.currentHealth < player.maxHealth, "the enemy did not hurt the player");
+        }
+    }
+
+    [Fact]
+    public void EnemyWhosePlaneChangeIsRefusedStepsOutChangesPlaneAndAttacks()
+    {
+        using (GameRun run = new GameRun())
+        {
+            CharacterLogic player = run.JoinKeyboardPlayer();
+            run.Frames(30);
+            int plane = player.objectLogic.currentPlaneIndex;
+            int otherPlane = plane > 0 ? plane - 1 : plane + 1;
+            CharacterLogic enemy = GameRun.PlaceEnemy(player.transform.position + new Vector3(0.8f, 0.5f, 0f), otherPlane);
+            run.Frames(1);
+            enemy.StartCoroutine(enemy.GetComponent<CharacterAI>().StartAI(0));
+
+            for (int i = 0; i < 300 && player.currentHealth == player.maxHealth; i++) run.Frames(1);
+
+            Assert.Equal(plane, enemy.objectLogic.currentPlaneIndex);
+            Assert.NotNull(enemy.GetComponent<CharacterAI>().currentPositionInfo);
+            Assert.True(player.currentHealth < player.maxHealth, "the enemy did not hurt the player");
+        }
+    }
+
+    [Fact]
     public void EnemyWithARangedWeaponKeepsItsDistanceAndShoots()
     {
         using (GameRun run = new GameRun())
@@ -154,14 +195,17 @@ public class AITests
     }
 
     [Fact]
-    public void DistanceScoreCountsSectionsAcrossSubBiomesAndBiomesAndPlanes()
+    public void DistanceScoreCountsStandableSectionsAcrossSubBiomesAndBiomesAndPlanes()
     {
         using (GameRun run = new GameRun())
         {
             run.UntilGenerated();
             CharacterAI ai = WorldGeneration.instance.generatedCharactersAIs[0];
             var theme = WorldGeneration.instance.groundSectionInformation[ai.objectLogic.currentThemeIndex];
-            int between = theme[1].Sum(subBiome => subBiome.Count) - 4 + theme[2][0].Count + 2;
+            List<WorldGeneration.GroundSectionInfo> sections = theme.SelectMany(biome => biome).SelectMany(subBiome => subBiome).ToList();
+            int from = sections.IndexOf(theme[1][0][4]);
+            int between = sections.Skip(from).Take(sections.IndexOf(theme[2][1][2]) - from).Count(section => section.endPoint.x > section.startPoint.x);
+            Assert.True(between < theme[1].Sum(subBiome => subBiome.Count) - 4 + theme[2][0].Count + 2, "sections without width lie between");
 
             int score = ai.GetTargetDistanceScore(new CharacterAI.GroundSectionNodeInfo(2, 1, 2, 3), new CharacterAI.GroundSectionNodeInfo(1, 0, 4, 0));
 

@@ -33,6 +33,7 @@ public class CharacterAI : MonoBehaviour
     // State.
     private bool                   isRunning;
     private int                    fixedUpdateCounter;
+    private int                    refusedPlaneChanges;
 
     /** The distances a ranged weapon's holder keeps to its target. **/
     public enum RangeWeaponPreferedDistances
@@ -201,6 +202,12 @@ public class CharacterAI : MonoBehaviour
             goalNode = GetNodeAtDistance(targetNode, side * keepDistanceSections, ownNode.planeIndex);
         }
 
+        // Step out on the own side while the plane change has been refused for a while.
+        if (refusedPlaneChanges > decisionFixedUpdateInterval)
+        {
+            goalNode = GetNodeAtDistance(ownNode, side, goalNode.planeIndex);
+        }
+
         // Give up a fight position that was left, take one that was reached.
         if (currentPositionInfo != null && (!isFightPosition || !ownNode.IsSameSection(goalNode) || ownNode.planeIndex != currentPositionInfo.planeIndex || isPositionLeft != isLeftAttacker))
         {
@@ -239,6 +246,7 @@ public class CharacterAI : MonoBehaviour
                 characterLogic.VerticalMove(ownNode.planeIndex < WorldGeneration.instance.planeAmount - 1 ? 1 : -1);
             }
         }
+        refusedPlaneChanges = ownNode.planeIndex != goalNode.planeIndex && objectLogic.currentPlaneIndex == ownNode.planeIndex ? refusedPlaneChanges + 1 : 0;
 
         // Aim and attack.
         Vector2 aimDirection = target.aimTarget.position - characterLogic.armOrigin.position;
@@ -363,54 +371,54 @@ public class CharacterAI : MonoBehaviour
         return WorldGeneration.instance.groundSectionInformation[objectLogic.currentThemeIndex][node.biomeIndex][node.subBiomeIndex][node.groundSectionIndex];
     }
 
-    /** The position of a node's ground section counted from the start of the theme. **/
-    private int GetSectionNumber(GroundSectionNodeInfo node)
+    /** The ground sections a character can stand in, in the order of the theme, as nodes on a plane. Sections without width are left out. **/
+    private IEnumerable<GroundSectionNodeInfo> GetStandableNodes(int planeIndex)
     {
         List<List<List<WorldGeneration.GroundSectionInfo>>> theme = WorldGeneration.instance.groundSectionInformation[objectLogic.currentThemeIndex];
-        int sectionNumber = node.groundSectionIndex;
-        for (int b = 0; b <= node.biomeIndex; b++)
+        for (int b = 0; b < theme.Count; b++)
         {
-            for (int s = 0; s < theme[b].Count && (b < node.biomeIndex || s < node.subBiomeIndex); s++)
+            for (int s = 0; s < theme[b].Count; s++)
             {
-                sectionNumber += theme[b][s].Count;
+                for (int g = 0; g < theme[b][s].Count; g++)
+                {
+                    if (theme[b][s][g].endPoint.x > theme[b][s][g].startPoint.x)
+                    {
+                        yield return new GroundSectionNodeInfo(b, s, g, planeIndex);
+                    }
+                }
             }
+        }
+    }
+
+    /** The position of a node's ground section counted from the start of the theme, over the sections a character can stand in. **/
+    private int GetSectionNumber(GroundSectionNodeInfo node)
+    {
+        float startX = GetSectionInfo(node).startPoint.x;
+        int sectionNumber = 0;
+        foreach (GroundSectionNodeInfo standableNode in GetStandableNodes(node.planeIndex))
+        {
+            if (GetSectionInfo(standableNode).startPoint.x >= startX)
+            {
+                break;
+            }
+            sectionNumber++;
         }
         return sectionNumber;
     }
 
-    /** The node some ground sections before or after a node across sub biomes and biomes, kept inside the theme. **/
+    /** The node some ground sections a character can stand in before or after a node across sub biomes and biomes, kept inside the theme. **/
     private GroundSectionNodeInfo GetNodeAtDistance(GroundSectionNodeInfo node, int sections, int planeIndex)
     {
-        List<List<List<WorldGeneration.GroundSectionInfo>>> theme = WorldGeneration.instance.groundSectionInformation[objectLogic.currentThemeIndex];
-        int biome   = node.biomeIndex;
-        int sub     = node.subBiomeIndex;
-        int section = node.groundSectionIndex + sections;
-        while (section < 0 && (biome > 0 || sub > 0))
+        int sectionNumber = Mathf.Max(GetSectionNumber(node) + sections, 0);
+        GroundSectionNodeInfo nodeAtDistance = null;
+        foreach (GroundSectionNodeInfo standableNode in GetStandableNodes(planeIndex))
         {
-            if (sub > 0)
+            nodeAtDistance = standableNode;
+            if (sectionNumber-- == 0)
             {
-                sub--;
-            }
-            else
-            {
-                biome--;
-                sub = theme[biome].Count - 1;
-            }
-            section += theme[biome][sub].Count;
-        }
-        while (section >= theme[biome][sub].Count && (biome < theme.Count - 1 || sub < theme[biome].Count - 1))
-        {
-            section -= theme[biome][sub].Count;
-            if (sub < theme[biome].Count - 1)
-            {
-                sub++;
-            }
-            else
-            {
-                biome++;
-                sub = 0;
+                break;
             }
         }
-        return new GroundSectionNodeInfo(biome, sub, Mathf.Clamp(section, 0, theme[biome][sub].Count - 1), planeIndex);
+        return nodeAtDistance;
     }
 }
