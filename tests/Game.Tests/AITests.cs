@@ -38,6 +38,16 @@ public class AITests
         return enemies;
     }
 
+    /// <summary>
+    /// Runs up to six seconds until the player is hurt, then checks that the enemy holds a fight position and hurt it.
+    /// </summary>
+    static void AssertHurtsFromAFightPosition(GameRun run, CharacterAI ai, CharacterLogic player)
+    {
+        for (int i = 0; i < 300 && player.currentHealth == player.maxHealth; i++) run.Frames(1);
+        Assert.NotNull(ai.currentPositionInfo);
+        Assert.True(player.currentHealth < player.maxHealth, "the enemy did not hurt the player");
+    }
+
     [Fact]
     public void EnemiesStartAfterTheGenerationOneFixedUpdateApart()
     {
@@ -149,10 +159,7 @@ public class AITests
             run.Frames(30);
             CharacterAI ai = StartedEnemies(run, player, 5)[0];
 
-            for (int i = 0; i < 300 && player.currentHealth == player.maxHealth; i++) run.Frames(1);
-
-            Assert.NotNull(ai.currentPositionInfo);
-            Assert.True(player.currentHealth < player.maxHealth, "the enemy did not hurt the player");
+            AssertHurtsFromAFightPosition(run, ai, player);
         }
     }
 
@@ -165,15 +172,12 @@ public class AITests
             run.Frames(30);
             int plane = player.objectLogic.currentPlaneIndex;
             int otherPlane = plane > 0 ? plane - 1 : plane + 1;
-            CharacterLogic enemy = GameRun.PlaceEnemy(player.transform.position + new Vector3(0.8f, 0.5f, 0f), otherPlane);
+            CharacterAI ai = GameRun.PlaceEnemy(player.transform.position + new Vector3(0.8f, 0.5f, 0f), otherPlane).GetComponent<CharacterAI>();
             run.Frames(1);
-            enemy.StartCoroutine(enemy.GetComponent<CharacterAI>().StartAI(0));
+            ai.StartCoroutine(ai.StartAI(0));
 
-            for (int i = 0; i < 300 && player.currentHealth == player.maxHealth; i++) run.Frames(1);
-
-            Assert.Equal(plane, enemy.objectLogic.currentPlaneIndex);
-            Assert.NotNull(enemy.GetComponent<CharacterAI>().currentPositionInfo);
-            Assert.True(player.currentHealth < player.maxHealth, "the enemy did not hurt the player");
+            AssertHurtsFromAFightPosition(run, ai, player);
+            Assert.Equal(plane, ai.objectLogic.currentPlaneIndex);
         }
     }
 
