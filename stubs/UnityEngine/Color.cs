@@ -24,10 +24,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
 
@@ -100,15 +96,6 @@ namespace UnityEngine
             H = h >= 1f ? 0f : h;
         }
 
-        // As Unity: == is true when the colours differ by less than 1e-5 as 4D vectors; Equals is exact.
-        public static bool operator ==(Color lhs, Color rhs)
-        {
-            float dr = lhs.r - rhs.r, dg = lhs.g - rhs.g, db = lhs.b - rhs.b, da = lhs.a - rhs.a;
-            return dr * dr + dg * dg + db * db + da * da < 1e-10f;
-        }
-
-        public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
-
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
         public override bool Equals(object other) => other is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
@@ -179,45 +166,26 @@ namespace UnityEngine
         }
     }
 
+    // Nothing reads an alpha key's values, so the stand-in's keys hold none.
     public struct GradientAlphaKey
     {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time)
-        {
-            this.alpha = alpha;
-            this.time = time;
-        }
     }
 
     public class Gradient
     {
-        // A new gradient is plain white: two white colour keys and two opaque alpha keys at 0 and 1.
+        // A new gradient is plain white: two white colour keys at 0 and 1, and two alpha keys.
         GradientColorKey[] storedColorKeys =
         {
             new GradientColorKey(Color.white, 0f),
             new GradientColorKey(Color.white, 1f)
         };
 
-        GradientAlphaKey[] storedAlphaKeys =
-        {
-            new GradientAlphaKey(1f, 0f),
-            new GradientAlphaKey(1f, 1f)
-        };
+        GradientAlphaKey[] storedAlphaKeys = new GradientAlphaKey[2];
 
-        // The getters hand out copies and the setters keep copies, as Unity's do.
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])storedColorKeys.Clone();
-            set => storedColorKeys = CopyOf(value);
-        }
+        // The getters hand out copies, as Unity's do.
+        public GradientColorKey[] colorKeys => (GradientColorKey[])storedColorKeys.Clone();
 
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])storedAlphaKeys.Clone();
-            set => storedAlphaKeys = CopyOf(value);
-        }
+        public GradientAlphaKey[] alphaKeys => (GradientAlphaKey[])storedAlphaKeys.Clone();
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
@@ -237,30 +205,12 @@ namespace UnityEngine
 
     public struct Keyframe
     {
-        public float time;
         public float value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
     }
 
+    // No curve is ever built by the game, so a curve holds no keys.
     public class AnimationCurve
     {
-        Keyframe[] storedKeys;
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            storedKeys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone();
-        }
-
-        // A copy, as Unity's.
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])storedKeys.Clone();
-            set => storedKeys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-        }
+        public Keyframe[] keys => new Keyframe[0];
     }
 }

@@ -13,12 +13,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         internal override string GetName() { return owner.name; }
         internal override void SetName(string value) { owner.name = value; }
 
@@ -26,7 +20,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
         /// Called when the component becomes part of the running scene (engine components register here).
         internal virtual void OnEnterScene() { }

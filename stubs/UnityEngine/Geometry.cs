@@ -9,10 +9,10 @@ namespace UnityEngine
 {
     public struct Rect : IEquatable<Rect>
     {
-        public float x { get; set; }
-        public float y { get; set; }
-        public float width { get; set; }
-        public float height { get; set; }
+        public float x { get; }
+        public float y { get; }
+        public float width { get; }
+        public float height { get; }
 
         public Rect(float x, float y, float width, float height)
         {
@@ -21,9 +21,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
-        public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
 
         public bool Equals(Rect other)
         {
@@ -56,17 +53,9 @@ namespace UnityEngine
             return new Bounds((min + max) * 0.5f, max - min);
         }
 
-        public Vector3 center
-        {
-            get => storedCenter;
-            set => storedCenter = value;
-        }
+        public Vector3 center => storedCenter;
 
-        public Vector3 size
-        {
-            get => storedExtents * 2f;
-            set => storedExtents = value * 0.5f;
-        }
+        public Vector3 size => storedExtents * 2f;
 
         public Vector3 extents => storedExtents;
         public Vector3 min => storedCenter - storedExtents;
@@ -103,11 +92,7 @@ namespace UnityEngine
 
         public Vector3 origin { get; set; }
 
-        public Vector3 direction
-        {
-            get => storedDirection;
-            set => storedDirection = value.normalized;
-        }
+        public Vector3 direction => storedDirection;
 
         public Vector3 GetPoint(float distance) => origin + storedDirection * distance;
     }

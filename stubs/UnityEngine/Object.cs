@@ -29,29 +29,20 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-        public static implicit operator bool(Object o) { return !IsNull(o); }
-
         public override bool Equals(object other) { return other is Object o ? this == o : other is null && isDestroyed; }
         public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return CloneResult(original, Cloner.Clone(SourceObject(original), position, rotation));
+            return Cloner.Clone(SourceObject(original), position, rotation) as T;
         }
 
         static GameObject SourceObject(Object original)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is GameObject gameObject) return gameObject;
-            if (original is Component component) return component.gameObject;
-            throw new ArgumentException("Only GameObjects and components can be instantiated here: " + original.GetType().Name);
-        }
-
-        static T CloneResult<T>(T original, (GameObject root, System.Collections.Generic.Dictionary<Object, Object> map) clone) where T : Object
-        {
-            if (original is GameObject) return clone.root as T;
-            return (T)clone.map[original];
+            throw new ArgumentException("Only GameObjects can be instantiated here: " + original.GetType().Name);
         }
 
         /// Destroys a GameObject with its children, or one component, at the end of the frame.

@@ -108,7 +108,7 @@ namespace UnityEngine
 
             public MinMaxGradient startColor { get { return system.startColor; } set { system.startColor = value; } }
             public MinMaxCurve startSize { get { return system.startSize; } set { system.startSize = value; } }
-            public MinMaxCurve startSpeed { get { return system.startSpeed; } set { system.startSpeed = value; } }
+            public MinMaxCurve startSpeed { set { system.startSpeed = value; } }
             public MinMaxCurve startLifetime { get { return system.startLifetime; } set { system.startLifetime = value; } }
         }
 
@@ -118,7 +118,7 @@ namespace UnityEngine
 
             internal CollisionModule(ParticleSystem system) { this.system = system; }
 
-            public LayerMask collidesWith { get { return system.collidesWith; } set { system.collidesWith = value; } }
+            public LayerMask collidesWith { set { system.collidesWith = value; } }
         }
 
         public struct ColorBySpeedModule

@@ -1,5 +1,5 @@
 // A plain stand-in for Unity's engine, written for this project: 2D physics that is not Unity's solver.
-// A body with no Rigidbody2D above it integrates gravity, forces and drag; a body under another body is
+// A body with no Rigidbody2D above it integrates gravity and forces; a body under another body is
 // carried by the hierarchy and only turns by MoveRotation. Colliders are convex world polygons tested
 // by separating axes. Integrating bodies are pushed out of static colliders (up onto a polygon's top
 // surface under the collider's corners, out of boxes and circles along the least overlap), keep the
@@ -22,7 +22,6 @@ namespace UnityEngine
     {
         public float mass = 1f;
         public float gravityScale = 1f;
-        public float drag;
         public Vector2 velocity;
         public float angularVelocity;
         public bool simulated = true;
@@ -158,7 +157,6 @@ namespace UnityEngine
 
         public Vector2[] points
         {
-            get { return (Vector2[])paths[0].Clone(); }
             set { paths[0] = (Vector2[])value.Clone(); }
         }
 
@@ -189,12 +187,9 @@ namespace UnityEngine
         internal override void OnLeaveScene() { Physics2D.hinges.Remove(this); }
     }
 
+    // The game only switches it off, and no prefab gives it a force, so it adds none here.
     public class ConstantForce2D : Behaviour
     {
-        public Vector2 force;
-
-        internal override void OnEnterScene() { Physics2D.constantForces.Add(this); }
-        internal override void OnLeaveScene() { Physics2D.constantForces.Remove(this); }
     }
 
     public struct ContactPoint2D
@@ -230,7 +225,6 @@ namespace UnityEngine
         internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         internal static readonly List<HingeJoint2D> hinges = new List<HingeJoint2D>();
-        internal static readonly List<ConstantForce2D> constantForces = new List<ConstantForce2D>();
         internal static readonly List<ParticleSystem> particleSystems = new List<ParticleSystem>();
         static readonly HashSet<long> ignoredPairs = new HashSet<long>();
         static HashSet<long> touchingPairs = new HashSet<long>();
@@ -393,13 +387,7 @@ namespace UnityEngine
                 }
                 if (TopBody(body.transform) == body)
                 {
-                    Vector2 force = body.force;
-                    foreach (ConstantForce2D constantForce in constantForces)
-                    {
-                        if (constantForce.enabled && constantForce.gameObject.activeInHierarchy && TopBody(constantForce.transform) == body) force += constantForce.force;
-                    }
-                    body.velocity += (gravity * body.gravityScale + force / body.mass) * deltaTime + body.impulse / body.mass;
-                    body.velocity *= 1f / (1f + body.drag * deltaTime);
+                    body.velocity += (gravity * body.gravityScale + body.force / body.mass) * deltaTime + body.impulse / body.mass;
                     body.transform.position += (Vector3)(body.velocity * deltaTime);
                     if (body.angularVelocity != 0f && !body.hasMoveRotation) body.transform.Rotate(0f, 0f, body.angularVelocity * deltaTime);
                 }
@@ -470,7 +458,6 @@ namespace UnityEngine
             bodies.Clear();
             colliders.Clear();
             hinges.Clear();
-            constantForces.Clear();
             particleSystems.Clear();
             ignoredPairs.Clear();
             touchingPairs.Clear();

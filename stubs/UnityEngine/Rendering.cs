@@ -51,8 +51,9 @@ namespace UnityEngine
     {
         Gradient gradient = new Gradient();
 
-        public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
+        // The stand-in draws no trail, so it keeps neither.
+        public float time { set { } }
+        public bool emitting { set { } }
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
 
@@ -74,7 +75,8 @@ namespace UnityEngine
         const float screenHeight = 1080f;
 
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public int cullingMask { get; set; } = -1;
+        // The stand-in renders nothing, so it keeps no mask.
+        public int cullingMask { set { } }
         public Color backgroundColor { get; set; } = Color.black;
         public float fieldOfView { get; set; } = 60f;
 

@@ -48,14 +48,13 @@ namespace UnityEngine
     public struct SortingLayer
     {
         public int id { get; private set; }
-        public string name { get; private set; }
 
         public static SortingLayer[] layers
         {
             get
             {
                 SortingLayer[] result = new SortingLayer[ProjectSettings.sortingLayers.Length];
-                for (int i = 0; i < result.Length; i++) result[i] = new SortingLayer { id = i, name = ProjectSettings.sortingLayers[i] };
+                for (int i = 0; i < result.Length; i++) result[i] = new SortingLayer { id = i };
                 return result;
             }
         }

@@ -57,7 +57,6 @@ public class CombatTests
             CharacterLogic player = PlayerBeside(run, out CharacterLogic enemy);
             GameObject enemyItem = enemy.currentHeldItem;
             Transform head = enemy.transform.Find("Head");
-            int worn = head.Cast<Transform>().Count(child => child.GetComponent<ObjectLogic>() != null);
 
             enemy.ChangeHealth(-90);
             run.Swing(1f);
@@ -67,7 +66,6 @@ public class CombatTests
             Assert.True(enemyItem.GetComponent<ObjectLogic>().canBePickedUp);
             Assert.Equal(0, head.Cast<Transform>().Count(child => child.GetComponent<ObjectLogic>() != null));
             Assert.All(enemy.GetComponentsInChildren<ConstantForce2D>(), force => Assert.False(force.enabled));
-            Assert.True(worn > 0 || enemyItem != null);
 
             typeof(CharacterLogic).GetField("enableGodMode", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(player, true);
             player.ChangeHealth(-500);

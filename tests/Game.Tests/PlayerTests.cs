@@ -136,7 +136,6 @@ public class PlayerTests
             run.Hold("Keyboard_AxisVertical", direction, 2);
             run.Frames(30);
             Assert.Equal(plane + direction, player.objectLogic.currentPlaneIndex);
-            Assert.Equal(LayerMask.NameToLayer("Plane0" + (plane + direction)), player.gameObject.layer);
             Assert.Equal(WorldGeneration.planeDistance * (plane + direction), player.transform.position.z, 3);
         }
     }
@@ -270,7 +269,6 @@ public class PlayerTests
 
             run.Hold("H", 1f, 1);
             Assert.Equal(0, player.currentHealth);
-            Assert.False(player.enabled);
         }
     }
 

@@ -409,12 +409,12 @@ public class CharacterAI : MonoBehaviour
     /** The node some ground sections a character can stand in before or after a node across sub biomes and biomes, kept inside the theme. **/
     private GroundSectionNodeInfo GetNodeAtDistance(GroundSectionNodeInfo node, int sections, int planeIndex)
     {
-        int sectionNumber = Mathf.Max(GetSectionNumber(node) + sections, 0);
+        int sectionNumber = GetSectionNumber(node) + sections;
         GroundSectionNodeInfo nodeAtDistance = null;
         foreach (GroundSectionNodeInfo standableNode in GetStandableNodes(planeIndex))
         {
             nodeAtDistance = standableNode;
-            if (sectionNumber-- == 0)
+            if (sectionNumber-- <= 0)
             {
                 break;
             }
