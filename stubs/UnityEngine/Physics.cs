@@ -389,7 +389,6 @@ namespace UnityEngine
                 {
                     body.velocity += (gravity * body.gravityScale + body.force / body.mass) * deltaTime + body.impulse / body.mass;
                     body.transform.position += (Vector3)(body.velocity * deltaTime);
-                    if (body.angularVelocity != 0f && !body.hasMoveRotation) body.transform.Rotate(0f, 0f, body.angularVelocity * deltaTime);
                 }
                 if (body.hasMoveRotation) body.transform.rotation = Quaternion.Euler(0f, 0f, body.moveRotation);
                 body.hasMoveRotation = false;
