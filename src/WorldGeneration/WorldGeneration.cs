@@ -623,6 +623,11 @@ public class WorldGeneration : MonoBehaviour
                 {
                     if (biomeInfo.subBiomes[n].probability >= 0)
                     {
+                        if (subBiomesToQueueIndex >= subBiomesToQueue.Length)
+                        {
+                            break;
+                        }
+
                         WorldGenerationInfoClasses.SubBiomeInfo subBiomeInfo = JsonUtility.FromJson<WorldGenerationInfoClasses.SubBiomeInfo>(Resources.Load<TextAsset>(worldGenerationInfoPath + "/" + currentGeneratedThemeName + "/" + queueBundle.Key + "/" + biomeInfo.subBiomes[n].name).text);
                 
                         subBiomesToQueue[subBiomesToQueueIndex] = new SubBiomeAndFillerSubBiomeInfo(subBiomeInfo, fillerBiomeFullInfo);
@@ -654,7 +659,10 @@ public class WorldGeneration : MonoBehaviour
 
                 foreach (WorldGenerationInfoClasses.InfoShort subBiome in biomeInfo.subBiomes)
                 {
-                    chanceLimit += subBiome.probability;
+                    if (subBiome.probability >= 0)
+                    {
+                        chanceLimit += subBiome.probability;
+                    }
 
                     if (chanceLimit > value)
                     {
@@ -791,7 +799,10 @@ public class WorldGeneration : MonoBehaviour
 
         foreach (WorldGenerationInfoClasses.InfoShort subBiome in biomeInfo.subBiomes)
         {
-            chanceLimit += subBiome.probability;
+            if (subBiome.probability >= 0)
+            {
+                chanceLimit += subBiome.probability;
+            }
 
             if (chanceLimit > value)
             {

@@ -34,6 +34,38 @@ public class PlaneDepthTests
     }
 
     [Fact]
+    public void PlaneChangeDarkensEveryColourKeyOfTrailAndParticleGradients()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.UntilGenerated();
+            GameObject effect = new GameObject("Effect");
+            Gradient keys = Keys(new Color(1f, 0f, 0f, 1f), new Color(0f, 1f, 0f, 1f), new Color(0f, 0f, 1f, 1f));
+            Gradient minKeys = Keys(new Color(1f, 1f, 0f, 1f), new Color(0f, 1f, 1f, 1f), new Color(1f, 0f, 1f, 1f));
+            Gradient maxKeys = Keys(new Color(0.5f, 0.5f, 0.5f, 1f), new Color(1f, 1f, 1f, 1f), new Color(0.2f, 0.4f, 0.6f, 1f));
+            TrailRenderer trail = effect.AddComponent<TrailRenderer>();
+            trail.colorGradient = keys;
+            ParticleSystem particles = effect.AddComponent<ParticleSystem>();
+            effect.AddComponent<ParticleSystemRenderer>();
+            ParticleSystem.MainModule main = particles.main;
+            main.startColor = new ParticleSystem.MinMaxGradient { gradient = keys, gradientMin = minKeys, gradientMax = maxKeys };
+
+            effect.AddComponent<ObjectLogic>().ChangePlane(1, false);
+
+            float brightness = 1f - GameLogic.planeBrightnessLossFraction;
+            void AssertDarkened(Gradient original, Gradient darkened)
+            {
+                Assert.Equal(original.colorKeys.Select(key => (new Color(key.color.r * brightness, key.color.g * brightness, key.color.b * brightness, key.color.a), key.time)),
+                             darkened.colorKeys.Select(key => (key.color, key.time)));
+            }
+            AssertDarkened(keys, trail.colorGradient);
+            AssertDarkened(keys, particles.main.startColor.gradient);
+            AssertDarkened(minKeys, particles.main.startColor.gradientMin);
+            AssertDarkened(maxKeys, particles.main.startColor.gradientMax);
+        }
+    }
+
+    [Fact]
     public void GroundOnTheBackgroundPlaneTakesTheBackgroundLayersAndIsDarkest()
     {
         using (GameRun run = new GameRun())
@@ -63,6 +95,8 @@ public class PlaneDepthTests
             player.objectLogic.SetTransparency(0.4f, true, true, true, true);
             Assert.Equal(0.4f, glasses.color.a);
             Assert.Equal(0.4f, stick.color.a);
+            Assert.Equal(0.4f, player.transform.Find("Body").GetComponent<SpriteRenderer>().color.a);
+            Assert.Equal(0.4f, player.objectLogic.depthAdjustedSkinHurtColour.a);
 
             player.objectLogic.SetRendering(false, true, true, true, true);
             Assert.All(player.GetComponentsInChildren<SpriteRenderer>(), sprite => Assert.False(sprite.enabled));
@@ -71,5 +105,12 @@ public class PlaneDepthTests
             Assert.True(glasses.enabled);
             Assert.False(stick.enabled);
         }
+    }
+
+    static Gradient Keys(params Color[] colours)
+    {
+        Gradient gradient = new Gradient();
+        gradient.SetKeys(colours.Select((colour, i) => new GradientColorKey(colour, i * 0.5f)).ToArray(), new GradientAlphaKey[2]);
+        return gradient;
     }
 }

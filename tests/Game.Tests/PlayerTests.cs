@@ -183,6 +183,10 @@ public class PlayerTests
             run.Frames(3);
             Assert.Same(stick, player.currentHeldItem);
             Assert.False(stick.GetComponent<ObjectLogic>().canBePickedUp);
+
+            run.Hold("H", 1f, 1);
+            Assert.Null(player.currentHeldItem);
+            Assert.True(stick.GetComponent<ObjectLogic>().canBePickedUp, "death right after a pickup drops the item");
         }
     }
 
@@ -242,6 +246,7 @@ public class PlayerTests
             Assert.Equal(respawned.maxHealth, respawned.currentHealth);
             Assert.Equal(1, respawned.objectLogic.currentThemeIndex);
             Assert.Equal(2, respawned.currentBiomeIndex);
+            Assert.Equal(0, respawned.currentSubBiomeIndex);
             Assert.Same(respawned.transform, Field<Transform>(GameLogic.instance.playerCameras[0], "player"));
         }
     }

@@ -106,6 +106,27 @@ public class WorldGenerationTests
     }
 
     [Fact]
+    public void SubBiomesBeyondTheBiomeSizeAndExcludedEdgeSubBiomesAreSkipped()
+    {
+        FieldInfo infoPath = typeof(WorldGeneration).GetField("worldGenerationInfoPath", BindingFlags.Static | BindingFlags.NonPublic);
+        object shippedPath = infoPath.GetValue(null);
+        infoPath.SetValue(null, "TestWorldGenerationInfo");
+        try
+        {
+            using (GameRun run = new GameRun("12345"))
+            {
+                run.UntilGenerated();
+                List<List<List<WorldGeneration.GroundSectionInfo>>> theme = WorldGeneration.instance.groundSectionInformation[0];
+                Assert.Equal(new[] { 1, 2, 1 }, theme.Select(biome => biome.Count));
+            }
+        }
+        finally
+        {
+            infoPath.SetValue(null, shippedPath);
+        }
+    }
+
+    [Fact]
     public void EnemiesGetSkinItemHatAndMasksFromTheirOptions()
     {
         using (GameRun run = new GameRun("12345"))

@@ -580,7 +580,7 @@ public class ObjectLogic : MonoBehaviour
         depthAdjustedSkinHurtColour = new Color(skinHurtColour.r * brightnessMultiplier,
                                                 skinHurtColour.g * brightnessMultiplier,
                                                 skinHurtColour.b * brightnessMultiplier,
-                                                1);
+                                                skinHurtColour.a);
 
         ColourSkin(depthAdjustedSkinColour, false);
 
@@ -634,7 +634,7 @@ public class ObjectLogic : MonoBehaviour
                 GradientColorKey[] newColorGradientKeys = new GradientColorKey[trailRenderer.colorGradient.colorKeys.Length];
                 GradientAlphaKey[] newAlphaGradientKeys = trailRenderer.colorGradient.alphaKeys;
 
-                for (int j = 0; j < newColorGradient.colorKeys.Length; j++)
+                for (int j = 0; j < newColorGradientKeys.Length; j++)
                 {
                     newColorGradientKeys[j].color = depthAdjustedColours[currentModuleIterations++];
                     newColorGradientKeys[j].time = trailRenderer.colorGradient.colorKeys[j].time;
@@ -696,7 +696,7 @@ public class ObjectLogic : MonoBehaviour
                     GradientColorKey[] newColorGradientKeys = new GradientColorKey[particleSystemModule.gradient.colorKeys.Length];
                     GradientAlphaKey[] newAlphaGradientKeys = particleSystemModule.gradient.alphaKeys;
 
-                    for (int k = 0; k < newGradient.colorKeys.Length; k++)
+                    for (int k = 0; k < newColorGradientKeys.Length; k++)
                     {
                         newColorGradientKeys[k].color = depthAdjustedColours[j][currentModuleIterations++];
                         newColorGradientKeys[k].time = particleSystemModule.gradient.colorKeys[k].time;
@@ -712,7 +712,7 @@ public class ObjectLogic : MonoBehaviour
                     GradientColorKey[] newColorGradientKeys = new GradientColorKey[particleSystemModule.gradientMin.colorKeys.Length];
                     GradientAlphaKey[] newAlphaGradientKeys = particleSystemModule.gradientMin.alphaKeys;
 
-                    for (int k = 0; k < newGradient.colorKeys.Length; k++)
+                    for (int k = 0; k < newColorGradientKeys.Length; k++)
                     {
                         newColorGradientKeys[k].color = depthAdjustedColours[j][currentModuleIterations++];
                         newColorGradientKeys[k].time = particleSystemModule.gradientMin.colorKeys[k].time;
@@ -728,7 +728,7 @@ public class ObjectLogic : MonoBehaviour
                     GradientColorKey[] newColorGradientKeys = new GradientColorKey[particleSystemModule.gradientMax.colorKeys.Length];
                     GradientAlphaKey[] newAlphaGradientKeys = particleSystemModule.gradientMax.alphaKeys;
 
-                    for (int k = 0; k < newGradient.colorKeys.Length; k++)
+                    for (int k = 0; k < newColorGradientKeys.Length; k++)
                     {
                         newColorGradientKeys[k].color = depthAdjustedColours[j][currentModuleIterations++];
                         newColorGradientKeys[k].time = particleSystemModule.gradientMax.colorKeys[k].time;
@@ -787,6 +787,10 @@ public class ObjectLogic : MonoBehaviour
             {
                 spriteRendererInfo.baseColour = new Color(spriteRendererInfo.baseColour.r, spriteRendererInfo.baseColour.g, spriteRendererInfo.baseColour.b, transparency);
             }
+
+            // Skin renderers take their colour from the skin colours.
+            skinColour = new Color(skinColour.r, skinColour.g, skinColour.b, transparency);
+            skinHurtColour = new Color(skinHurtColour.r, skinHurtColour.g, skinHurtColour.b, transparency);
         }
 
         if (setParticleSystemRenderers)

@@ -445,14 +445,14 @@ public class CharacterLogic : MonoBehaviour
     {
         spawnThemeIndex    = objectLogic.currentThemeIndex;
         spawnBiomeIndex    = currentBiomeIndex;
-        spawnSubBiomeIndex = currentSubBiomeIndex;
+        spawnSubBiomeIndex = enteredBiomeFromFront ? 0 : WorldGeneration.instance.groundSectionInformation[objectLogic.currentThemeIndex][currentBiomeIndex].Count - 1;
         if (enteredBiomeFromFront)
         {
             spawnGroundSectionIndex = spawnIntoBiomeSectionAmount;
         }
         else
         {
-            spawnGroundSectionIndex = WorldGeneration.instance.groundSectionInformation[objectLogic.currentThemeIndex][currentBiomeIndex][currentSubBiomeIndex].Count - (spawnIntoBiomeSectionAmount + 2); // + 2 for the spawn zone and last segment to sit next to the spawn zone.
+            spawnGroundSectionIndex = WorldGeneration.instance.groundSectionInformation[objectLogic.currentThemeIndex][currentBiomeIndex][spawnSubBiomeIndex].Count - (spawnIntoBiomeSectionAmount + 2); // + 2 for the spawn zone and last segment to sit next to the spawn zone.
         }
     }
 
@@ -671,7 +671,7 @@ public class CharacterLogic : MonoBehaviour
 
                 if (currentHeldItem != null)
                 {
-                    SwitchItem();
+                    DropItem();
                 }
                 if (wornHats.Count > 0)
                 {
