@@ -35,11 +35,11 @@ public class WorldGenerationObjectsInfo
 		/// </summary>
 		public string type;
 		/// <summary>
-		/// The specification of night shade if the object is NIGHT_SHADE.
+		/// The specification of the object's type, or empty if it has none.
 		/// </summary>
 		public string specification;
 		/// <summary>
-		/// Model amount of if not NIGHT_SHADE.
+		/// Model amount of object.
 		/// </summary>
 		public int modelAmount;
 		/// <summary>

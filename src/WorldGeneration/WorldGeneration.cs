@@ -637,16 +637,16 @@ public class WorldGeneration : MonoBehaviour
                 }
             }
 
-            int luckModifier = 0;
+            int subBiomeProbabilitySum = 0;
             foreach (WorldGenerationInfoClasses.InfoShort subBiome in biomeInfo.subBiomes)
             {
                 if (subBiome.probability >= 0)
                 {
-                    luckModifier += subBiome.probability;
+                    subBiomeProbabilitySum += subBiome.probability;
                 }
             }
 
-            if (luckModifier <= 0)
+            if (subBiomeProbabilitySum <= 0)
             {
                 Debug.Log("<color=#FFAA00FF>No subBiome has a positive spawn probability.</color>");
                 yield break;
@@ -654,7 +654,7 @@ public class WorldGeneration : MonoBehaviour
 
             while (subBiomesToQueueIndex < queueBundle.Value.Count)
             {
-                int value = generationRandom.Next(luckModifier);
+                int value = generationRandom.Next(subBiomeProbabilitySum);
                 int chanceLimit = 0;
 
                 foreach (WorldGenerationInfoClasses.InfoShort subBiome in biomeInfo.subBiomes)
@@ -1371,26 +1371,26 @@ public class WorldGeneration : MonoBehaviour
                     path = "Prefabs/" + currentObjectDetails.type + "/" + objectInfo.name + "/" + objectInfo.name;
                 }
                 
-                int value01 = generationRandom.Next(currentObjectDetails.modelAmount);
-                int value02 = generationRandom.Next(currentObjectDetails.colourAmount[value01]);
+                int modelIndex = generationRandom.Next(currentObjectDetails.modelAmount);
+                int colourIndex = generationRandom.Next(currentObjectDetails.colourAmount[modelIndex]);
                 string modelValue;
-                if (value01 <= 9)
+                if (modelIndex <= 9)
                 {
-                    modelValue = "0" + value01;
+                    modelValue = "0" + modelIndex;
                 }
                 else
                 {
-                    modelValue = "" + value01;
+                    modelValue = "" + modelIndex;
                 }
 
                 string colourValue;
-                if (value02 <= 9)
+                if (colourIndex <= 9)
                 {
-                    colourValue = "0" + value02;
+                    colourValue = "0" + colourIndex;
                 }
                 else
                 {
-                    colourValue = "" + value02;
+                    colourValue = "" + colourIndex;
                 }
                 
                 path = path + "_" + modelValue + "_" + colourValue;

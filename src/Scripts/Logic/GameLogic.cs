@@ -475,19 +475,19 @@ public class GameLogic : MonoBehaviour
                     playerInstancePerTheme[players[i].GetComponent<ObjectLogic>().currentThemeIndex] += 1;
                 }
 
-                int theTrueRuler = 0;
-                int smartestSplit = 0;
+                int mostPlayersThemeIndex = 0;
+                int mostPlayersInTheme = 0;
                 for (int i = 0; i < playerInstancePerTheme.Length; i++)
                 {
-                    if (playerInstancePerTheme[i] > smartestSplit)
+                    if (playerInstancePerTheme[i] > mostPlayersInTheme)
                     {
-                        smartestSplit = playerInstancePerTheme[i];
-                        theTrueRuler = i;
+                        mostPlayersInTheme = playerInstancePerTheme[i];
+                        mostPlayersThemeIndex = i;
                     }
             
                 }
             
-                character.spawnThemeIndex = theTrueRuler;
+                character.spawnThemeIndex = mostPlayersThemeIndex;
             }
             
             currentPlayerAmount += 1;

@@ -1307,25 +1307,25 @@ public class CharacterLogic : MonoBehaviour
             currentMasks = wornMasksUpper;
         }
 
-        ObjectLogic currentHatObjectLogic = currentMasks[currentMasks.Count - 1].GetComponent<ObjectLogic>();
+        ObjectLogic currentMaskObjectLogic = currentMasks[currentMasks.Count - 1].GetComponent<ObjectLogic>();
 
         // Change item behaviour back.
-        currentHatObjectLogic.canBePickedUp = true;
+        currentMaskObjectLogic.canBePickedUp = true;
 
         if (!isUpperMask)
         {
-            currentHatObjectLogic.ChangeSortingOrder(-(maskLowerWearSortingOrderChange + (wornMasksLower.Count - 1) * maskStackSortingLayerOrderChange));
+            currentMaskObjectLogic.ChangeSortingOrder(-(maskLowerWearSortingOrderChange + (wornMasksLower.Count - 1) * maskStackSortingLayerOrderChange));
         }
         else
         {
-            currentHatObjectLogic.ChangeSortingOrder(-(maskUpperWearSortingOrderChange + (wornMasksUpper.Count - 1) * maskStackSortingLayerOrderChange));
+            currentMaskObjectLogic.ChangeSortingOrder(-(maskUpperWearSortingOrderChange + (wornMasksUpper.Count - 1) * maskStackSortingLayerOrderChange));
         }
 
         // Turn collission with other objects back on.
-        currentHatObjectLogic.SetCollision(true, true, true);
+        currentMaskObjectLogic.SetCollision(true, true, true);
 
         // Removes item from item parent if exists and drops item to front most layer.
-        currentHatObjectLogic.SetParentEmpty();
+        currentMaskObjectLogic.SetParentEmpty();
 
         // Reposition mask.
         currentMasks[currentMasks.Count - 1].transform.position += headMaskDropPosition.localPosition;
@@ -1333,14 +1333,14 @@ public class CharacterLogic : MonoBehaviour
         // Remove gameobject from list.
         currentMasks.RemoveAt(currentMasks.Count - 1);
 
-        objectLogic.childObjectLogics.Remove(currentHatObjectLogic);
+        objectLogic.childObjectLogics.Remove(currentMaskObjectLogic);
 
 
         // Restore character additions if necessary.
 
         if(isUpperMask)
         {
-            if (currentHatObjectLogic.GetComponent<ItemActionMaskEquip>().hideCharacterAdditionsWhenUpper)
+            if (currentMaskObjectLogic.GetComponent<ItemActionMaskEquip>().hideCharacterAdditionsWhenUpper)
             {
                 bool someMaskStillUpper = false;
                 foreach (GameObject lowerGameObject in currentMasks)
