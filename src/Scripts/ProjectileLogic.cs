@@ -150,7 +150,7 @@ public class ProjectileLogic : MonoBehaviour
 		{
 			// storing point where projectile currently is pointing to
 			Vector2 velocity = objectLogic.rigidbodies[0].velocity;
-			float rotationAngle = Mathf.Atan2(velocity.y, velocity.x) * 57.29578f;
+			float rotationAngle = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg;
 			
 			// rotation of the projectile so it's pointing at it's current direction axis
 			transform.rotation = Quaternion.AngleAxis(rotationAngle, Vector3.forward);

@@ -530,7 +530,7 @@ public class GameLogic : MonoBehaviour
         playerActionInput.playerCamera = playerCameraObject.GetComponent<Camera>();
 
         //Add camera to player cameras container list for accessing it later
-        playerCameras[currentPlayerAmount - 1] = playerCameraObject.GetComponent<PlayerCameraLogic>();
+        playerCameras[currentPlayerAmount - 1] = playerCameraLogic;
 
         ChangeCameraLayout();
         ChangeCameraOffset();
@@ -615,14 +615,14 @@ public class GameLogic : MonoBehaviour
         {
             for (int i = 0; i < currentPlayerAmount; i++)
             {
-                playerCameras[i].GetComponent<PlayerCameraLogic>().useSplitscreenPosition = true;
+                playerCameras[i].useSplitscreenPosition = true;
             }
         }
         else
         {
             for (int i = 0; i < currentPlayerAmount; i++)
             {
-                playerCameras[i].GetComponent<PlayerCameraLogic>().useSplitscreenPosition = false;
+                playerCameras[i].useSplitscreenPosition = false;
             }
         }
     }

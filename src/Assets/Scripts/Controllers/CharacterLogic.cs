@@ -620,7 +620,7 @@ public class CharacterLogic : MonoBehaviour
         objectLogic.TryChangePlane(planeIndex - objectLogic.currentPlaneIndex, false);
 
         // Position camera.
-        PlayerCameraLogic playerCameraLogic = GameLogic.instance.playerCameras[isPlayer].GetComponent<PlayerCameraLogic>();
+        PlayerCameraLogic playerCameraLogic = GameLogic.instance.playerCameras[isPlayer];
         playerCameraLogic.TeleportToPlayer();
 
         // Change background colour if new theme index.
@@ -721,13 +721,13 @@ public class CharacterLogic : MonoBehaviour
         if (currentHealth < maxHealth)
         {
             hurtSpriteMaskTransform.position = new Vector3(expandedSkinBounds.center.x,
-                                                           expandedSkinBounds.max.y + hurtSpriteMaskHeight * 0.5f - expandedSkinBounds.size.y * (1 - (float)(currentHealth) / (float)(maxHealth)),
+                                                           expandedSkinBounds.max.y + hurtSpriteMaskHeight * 0.5f - expandedSkinBounds.size.y * (1 - (float)currentHealth / maxHealth),
                                                            hurtSpriteMaskTransform.position.z);
         }
         else
         {
             hurtSpriteMaskTransform.position = new Vector3(expandedSkinBounds.center.x,
-                                                           expandedSkinBounds.max.y + hurtSpriteMaskHeight * 0.5f - expandedSkinBounds.size.y * (1 - (float)(currentHealth) / (float)(maxHealth)) + hurtSpriteMaskUnhurtUpDistance,
+                                                           expandedSkinBounds.max.y + hurtSpriteMaskHeight * 0.5f - expandedSkinBounds.size.y * (1 - (float)currentHealth / maxHealth) + hurtSpriteMaskUnhurtUpDistance,
                                                            hurtSpriteMaskTransform.position.z);
         }
     }
@@ -1653,11 +1653,11 @@ public class CharacterLogic : MonoBehaviour
             }
             else if (sampleIndex < 0)
             {
-                rayColour = Color.Lerp(middleColor, sideBColor, Mathf.Abs((float)(sampleIndex) / (float)(spawnCheckSampleAmountPerSide)));
+                rayColour = Color.Lerp(middleColor, sideBColor, Mathf.Abs((float)sampleIndex / spawnCheckSampleAmountPerSide));
             }
             else
             {
-                rayColour = Color.Lerp(middleColor, sideAColor, (float)(sampleIndex) / (float)(spawnCheckSampleAmountPerSide));
+                rayColour = Color.Lerp(middleColor, sideAColor, (float)sampleIndex / spawnCheckSampleAmountPerSide);
             }
 
             Debug.DrawRay(originPoint + Vector3.right * spawnCheckSampleDistance * sampleIndex, Vector3.down * distances[i], rayColour, rayDuration);
@@ -1698,11 +1698,11 @@ public class CharacterLogic : MonoBehaviour
                     }
                     else if (sampleIndex < 0)
                     {
-                        rayColour = Color.Lerp(middleColor, sideBColor, Mathf.Abs((float)(sampleIndex) / (float)(reachDirectionVariationAmountPerSide)));
+                        rayColour = Color.Lerp(middleColor, sideBColor, Mathf.Abs((float)sampleIndex / reachDirectionVariationAmountPerSide));
                     }
                     else
                     {
-                        rayColour = Color.Lerp(middleColor, sideAColor, (float)(sampleIndex) / (float)(reachDirectionVariationAmountPerSide));
+                        rayColour = Color.Lerp(middleColor, sideAColor, (float)sampleIndex / reachDirectionVariationAmountPerSide);
                     }
 
                     // Draw from the character.
