@@ -174,6 +174,7 @@ namespace UnityEngine
             public AnimationCurve curve;
             public AnimationCurve curveMin;
             public AnimationCurve curveMax;
+            public float curveMultiplier;
 
             public MinMaxCurve(float constant) : this()
             {

@@ -92,7 +92,7 @@ public class ItemActionConsumable : ItemActionBase
         {
             foreach (Keyframe keyframe in useParticles.main.startLifetime.curve.keys)
             {
-                allMaxValues.Add(keyframe.value);
+                allMaxValues.Add(keyframe.value * useParticles.main.startLifetime.curveMultiplier);
             }
         }
 
@@ -100,7 +100,7 @@ public class ItemActionConsumable : ItemActionBase
         {
             foreach (Keyframe keyframe in useParticles.main.startLifetime.curveMin.keys)
             {
-                allMaxValues.Add(keyframe.value);
+                allMaxValues.Add(keyframe.value * useParticles.main.startLifetime.curveMultiplier);
             }
         }
         
@@ -108,7 +108,7 @@ public class ItemActionConsumable : ItemActionBase
         {
             foreach (Keyframe keyframe in useParticles.main.startLifetime.curveMax.keys)
             {
-                allMaxValues.Add(keyframe.value);
+                allMaxValues.Add(keyframe.value * useParticles.main.startLifetime.curveMultiplier);
             }
         }
 
